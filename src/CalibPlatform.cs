@@ -1,0 +1,20 @@
+using System;
+using System.Windows.Automation;
+
+#pragma warning disable 0618
+
+namespace JallaRex {
+    /// <summary>
+    /// Lists USB serial devices and opens a probe port by its name.
+    /// </summary>
+    internal interface IDevicePlatform {
+        UsbSerialDevice[] Enumerate();
+        IProbePort Open(string portName);
+    }
+
+    internal interface IProbePort : IDisposable {
+        void DiscardInput();
+        void Write(byte[] bytes);
+        int Read(byte[] bytes);
+    }
+}
