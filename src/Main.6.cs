@@ -124,7 +124,7 @@ namespace JallaRex
 			UpdateControls();
 			// These values are copied on the UI thread. The queued delegate runs elsewhere and
 			// reports back through BeginInvoke.
-			IDeviceDiscovery discovery = deviceDiscovery;
+			DeviceDiscovery discovery = deviceDiscovery;
 			bool probeBackwards = reverseDirection;
 			long changeVersion = deviceChangeVersion;
 			string[] removed = new string[removedDevicePorts.Count];
@@ -136,7 +136,11 @@ namespace JallaRex
 				try
 				{
 					Thread.Sleep(110);
-					devices = discovery.Scan(canProbe, retryFailed, probeBackwards, changeVersion, removed);
+					foreach (string port in removed)
+						discovery.InvalidatePort(port);
+					devices = discovery.Scan(retryFailed, canProbe,
+						delegate { return deviceDiscoveryClosing || changeVersion != deviceChangeVersion; },
+						store.Log, probeBackwards);
 				}
 				catch (Exception ex)
 				{

@@ -63,7 +63,7 @@ namespace JallaRex {
                             if(pulses==0){CommunicationFailed();return;}
                             Action afterMove=delegate{hostMovedPulses+=pulses;hostSteps++;lbl_12_04.Text=(hostSettings.steps-hostSteps)+"";HostSettle();};
                             if(hostSettings.mode==1&&endpointPositionKnown&&endpointRangeKnown&&endpointPosition+pulses==endpointEnd){MoveToEndpoint(endpointEnd,hostSettings,afterMove);}
-                            else{HostMove(false,pulses,hostSettings,afterMove);}
+                            else{MovePulseSequence(false,pulses,hostSettings,afterMove);}
                         }
                         else{hostReturnPulses=hostSettings.back?hostMovedPulses:0;HostReturn();}
                     });

@@ -203,7 +203,7 @@ namespace JallaRex
 			motionShortcutsOn.Text=L("motion-shortcuts.enable");motionShortcutsOff.Text=L("auto-backlash.off");
 			motionShortcutsOn.Checked=motionShortcutsEnabled;motionShortcutsOff.Checked=!motionShortcutsEnabled;
 			string[] labels={"↓   "+ManualStepCaption(false,manualStepMultiplier),"↑   "+ManualStepCaption(true,manualStepMultiplier),
-			                 "Ctrl + ↓   "+L(""),
+			                 "Ctrl + ↓   "+L("btn_go"),
 			                 "Ctrl + ↑   "+L("btn_back")};
 			for(int index=0;index<labels.Length;index++)
 				motionKeyLabels[index].Text=labels[index];

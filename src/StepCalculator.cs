@@ -88,7 +88,7 @@ namespace JallaRex
             if (input == null) throw new ArgumentNullException("input");
             input.Validate();
             CalculatorResult result = new CalculatorResult();
-            if (mode == CalculatorMode.KnobOne)
+            if (mode == CalculatorMode.Macro)
             {
                 decimal m = input.DirectMagnification ? Magnifications[input.MagnificationIndex]
                     : Truncate(input.SensorWidth / input.TargetWidth, 2);
