@@ -23,6 +23,11 @@ namespace System.Windows.Automation
 
         AutomationElement() { }
 
+        public static bool operator ==(AutomationElement left, AutomationElement right) { return ReferenceEquals(left, right); }
+        public static bool operator !=(AutomationElement left, AutomationElement right) { return !ReferenceEquals(left, right); }
+        public override bool Equals(object other) { return ReferenceEquals(this, other); }
+        public override int GetHashCode() { return 0; }
+
         public static AutomationElement FromHandle(IntPtr hwnd) { throw new ElementNotAvailableException(); }
         public static AutomationElement FromPoint(System.Windows.Point pt) { throw new ElementNotAvailableException(); }
         public AutomationElementInformation Current { get { throw new ElementNotAvailableException(); } }
