@@ -8,7 +8,7 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 
-static class Launcher
+public static class Launcher
 {
     [STAThread]
     static void Main(string[] args)
@@ -26,7 +26,7 @@ static class Launcher
     /// <summary>
     /// Raises DataReceived once for every open port of every open form that has bytes waiting.
     /// </summary>
-    internal static void Pump()
+    public static void Pump()
     {
         while (true)
         {

@@ -41,6 +41,7 @@ typedef struct {
 static window_t windows[MAX_WINDOWS];
 static int window_count;
 static intptr_t foreground;
+static unsigned foreground_pid;
 static unsigned execution_state;
 
 static const char *stub_path(const char *name, char *buffer, size_t size) {
@@ -139,10 +140,16 @@ unsigned GetWindowThreadProcessId(intptr_t h, unsigned *pid) {
     return w ? 1 : 0;
 }
 intptr_t GetAncestor(intptr_t h, unsigned flags) { (void)flags; return h; }
-intptr_t GetForegroundWindow(void) { return foreground; }
+/* The foreground window is gone once its line leaves windows.txt or names another process. */
+intptr_t GetForegroundWindow(void) {
+    window_t *w = find_window(foreground);
+    return w && w->pid == foreground_pid ? foreground : 0;
+}
 int SetForegroundWindow(intptr_t h) {
-    if (!find_window(h)) return 0;
+    window_t *w = find_window(h);
+    if (!w) return 0;
     foreground = h;
+    foreground_pid = w->pid;
     return 1;
 }
 int GetWindowLong(intptr_t h, int index) { (void)h; (void)index; return 0; }
