@@ -145,11 +145,17 @@ namespace JallaRex.Tests
                 times.Value = 2;
                 gap.Value = gap.Minimum;
                 Assert.InRange((double)gap.Minimum, 31, 40);
+                System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
                 main.btn_start.PerformClick();
                 Assert.True(Until(() => Status(main) == UILanguages.Text(1, "status.waiting"), 20000));
                 Assert.Equal("1", main.lbl_loop_times_left.Text);
                 Assert.Equal(2, Count(bench.RailLog, "frame 04"));
+                Wait(1500);
+                Assert.InRange(int.Parse(Get<Label>(main, "lbl_loop_gap").Text), 1, (int)gap.Value - 1);
+                Assert.Equal("1", main.lbl_loop_gap_left.Text);
                 Assert.True(Until(() => Status(main) == UILanguages.Text(1, "status.finished"), (int)gap.Value * 1000 + 20000));
+                // The second run starts a gap after the first.
+                Assert.True(watch.Elapsed.TotalSeconds > (double)gap.Value);
                 Assert.Equal(4, Count(bench.RailLog, "frame 04"));
                 Assert.Equal("0", main.lbl_loop_times_left.Text);
             }

@@ -18,6 +18,8 @@ namespace JallaRex.Tests
                 Main main = bench.Open();
                 Assert.True(main.Height > main.Width);
                 Assert.Equal("Ready", Status(main));
+                Wait(1500);
+                Assert.DoesNotContain("Exception", File.ReadAllText(Path.Combine(bench.Directory, "errors.log")));
                 foreach (string name in new[] { "languageMenu", "saveSettingsMenu", "loadSettingsMenu", "directionMenu", "deviceTypeMenu",
                     "autoBacklashMenu", "motionShortcutsMenu", "refreshPorts", "triggerMenu", "stepCalculatorMenu" })
                     Assert.False(string.IsNullOrEmpty(Menu(main, name).Text), name);
