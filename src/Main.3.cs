@@ -90,7 +90,7 @@ namespace JallaRex {
 			// range is lost.
 			bool wasActive = counter.Enabled; counter.disable(); markedSettings = null;
 			if (wasActive || taskActive || jogging || manualBusy) rangeReady = false;
-			taskActive = running = waiting = manualBusy = jogging = false;
+			taskActive = running = waiting = manualBusy = jogging = suppressUnsolicitedShutters = false;
 			keyboardJogArrow = Keys.None; ClearRailMotion(); UpdateRailAnimation();
 			loopSessionActive = false; UpdateLoopLabels();
 			btn_back.UseVisualStyleBackColor = btn_go.UseVisualStyleBackColor = true;
@@ -346,7 +346,7 @@ namespace JallaRex {
 		void FinishTask() {
 			CancelHostCommand(); ClearRailMotion(); KeepComputerAwake(false);
 			LoopTimesTimer.Stop(); LoopGapTimer.Stop(); sequenceTimer.Stop(); delayedAction = null;
-			taskActive = running = waiting = manualBusy = false;
+			taskActive = running = waiting = manualBusy = suppressUnsolicitedShutters = false;
 			txt_total_time.Text = "0"; lbl_12_04.Text = "0";
 			if (loopSessionActive) { lbl_loop_times_left.Text = "0"; lbl_loop_gap_left.Text = "0"; }
 			else UpdateLoopLabels();

@@ -244,12 +244,16 @@ namespace JallaRex.Tests
             using (Bench bench = new Bench(true))
             {
                 bench.Program("Remote", "Remote");
-                Main main = bench.Connected();
+                Main main = StackOfThree(bench);
                 Menu(main, "SonyEdgeRemote").PerformClick();
                 Assert.True(Menu(main, "SonyEdgeRemote").Checked);
+                // The button still fires after a run has finished.
+                main.btn_start.PerformClick();
+                Assert.True(Until(() => Status(main) == UILanguages.Text(1, "status.finished"), 20000), Status(main) + bench.RailLog);
+                int shots = Count(bench.InputLog, "key 0x31 up");
                 File.WriteAllText(Path.Combine(bench.Directory, "COM7.button"), "");
-                Assert.True(Until(() => bench.InputLog.Contains("key 0x31 up")), bench.InputLog + bench.RailLog);
-                Assert.Contains("key 0x31 down", bench.InputLog);
+                Assert.True(Until(() => Count(bench.InputLog, "key 0x31 up") == shots + 1), bench.InputLog + bench.RailLog);
+                Assert.Equal(shots + 1, Count(bench.InputLog, "key 0x31 down"));
             }
         }
     }
