@@ -370,7 +370,7 @@ namespace JallaRex
             this.txt_step_length.Location = new System.Drawing.Point(0, 0);
             this.txt_step_length.Name = "txt_step_length";
             this.txt_step_length.Size = new System.Drawing.Size(120, 25);
-            this.txt_step_length.TextChanged += new System.EventHandler(this.txt_step_length_TextChanged);
+            this.txt_step_length.ValueChanged += new System.EventHandler(this.txt_step_length_TextChanged);
             // 
             // lst_step_unit
             // 
@@ -415,7 +415,7 @@ namespace JallaRex
             this.txt_distance.Location = new System.Drawing.Point(0, 0);
             this.txt_distance.Name = "txt_distance";
             this.txt_distance.Size = new System.Drawing.Size(120, 25);
-            this.txt_distance.TextChanged += new System.EventHandler(this.txt_distance_TextChanged);
+            this.txt_distance.ValueChanged += new System.EventHandler(this.txt_distance_TextChanged);
             // 
             // lbl_09_02
             // 

@@ -30,18 +30,25 @@ namespace JallaRex.Tests
             using (Bench bench = new Bench())
             {
                 Main main = bench.Open();
-                main.txt_step_length.Value = 0.5m;
                 Get<RadioButton>(main, "chk_by_distance").Checked = true;
                 main.txt_distance.Value = 3000m;
-                Assert.Equal("6", main.txt_steps.Text);
+                // Typed a key at a time, then committed as Tab does.
+                TextBox edit = main.txt_step_length.Controls.OfType<TextBox>().First();
+                edit.SelectAll();
+                foreach (char key in "0.3") edit.SelectedText = key.ToString();
+                main.Activate();
+                main.txt_step_length.Focus();
+                main.txt_distance.Focus();
+                Assert.True(Until(() => main.txt_step_length.Value == 0.3m), main.txt_step_length.Text);
+                Assert.Equal("10", main.txt_steps.Text);
                 Assert.Equal("3.0000", main.txt_total_distance.Text);
-                Assert.Equal("6", main.lbl_12_02.Text);
+                Assert.Equal("10", main.lbl_12_02.Text);
                 int time = int.Parse(main.txt_total_time.Text);
                 main.txt_shutters_per_step.Value = 2;
-                // One more one-second shot at each of the seven positions.
-                Assert.Equal(time + 7, int.Parse(main.txt_total_time.Text));
+                // One more one-second shot at each of the eleven positions.
+                Assert.Equal(time + 11, int.Parse(main.txt_total_time.Text));
                 main.lst_step_unit.SelectedIndex = 1;
-                Assert.Equal(500m, main.txt_step_length.Value);
+                Assert.Equal(300m, main.txt_step_length.Value);
                 Get<ComboBox>(main, "lst_distance_unit").SelectedIndex = 1;
                 Assert.Equal(3m, main.txt_distance.Value);
                 Assert.Equal("mm", File.ReadAllText(Path.Combine(bench.Directory, "distance-unit.txt")));
