@@ -1,7 +1,8 @@
 /*
  * Stand-in for Windows (the host) under Mono: the user32, kernel32, setupapi, cfgmgr32 and
- * advapi32 entry points JallaRex calls, mapped here by JallaRex.exe.config, and the answer to the
- * modem-line ioctls that a pseudo-terminal refuses (loaded with LD_PRELOAD).
+ * advapi32 entry points JallaRex calls, mapped here by JallaRex.exe.config, the answer to the
+ * modem-line ioctls that a pseudo-terminal refuses, and FileShare.None between processes for
+ * the *.lock files, which Mono enforces only inside one process (loaded with LD_PRELOAD).
  *
  * Its device list is the COM<n> links in the working directory that still lead to a terminal,
  * each with a USB identity. Other programs' top-level windows come from windows.txt (one a line,
@@ -13,11 +14,13 @@
 #include <dirent.h>
 #include <dlfcn.h>
 #include <errno.h>
+#include <fcntl.h>
 #include <stdarg.h>
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include <sys/file.h>
 #include <sys/ioctl.h>
 #include <sys/stat.h>
 #include <sys/sysmacros.h>
@@ -367,3 +370,25 @@ int ioctl(int fd, unsigned long request, ...) {
     }
     return real(fd, request, argument);
 }
+
+/* ---- FileShare.None between processes: a *.lock file open elsewhere is a sharing violation ---- */
+static int share_none(int fd, const char *path) {
+    size_t length = strlen(path);
+    if (fd >= 0 && length >= 5 && !strcmp(path + length - 5, ".lock") && flock(fd, LOCK_EX | LOCK_NB)) {
+        close(fd);
+        errno = EAGAIN;
+        return -1;
+    }
+    return fd;
+}
+/* On 64-bit glibc open64 is open. */
+int open(const char *path, int flags, ...) {
+    static int (*real)(const char *, int, ...);
+    va_list args;
+    va_start(args, flags);
+    mode_t mode = flags & (O_CREAT | O_TMPFILE) ? va_arg(args, mode_t) : 0;
+    va_end(args);
+    if (!real) real = (int (*)(const char *, int, ...))dlsym(RTLD_NEXT, "open");
+    return share_none(real(path, flags, mode), path);
+}
+int open64(const char *path, int flags, ...) __attribute__((alias("open")));

@@ -16,16 +16,18 @@ namespace JallaRex.Tests
         {
             using (Bench bench = new Bench(true))
             {
-                Main main = bench.Open();
+                Main main = bench.Connected();
                 ComboBox list = Get<ComboBox>(main, "lst_com");
-                Assert.True(Until(() => list.Text == "JallaRex device (COM7)"));
                 Assert.Contains("frame 40 00 00 00 value=2", bench.RailLog);
+                // The connected rail is unplugged: it leaves the list and the connection ends.
                 bench.StopRail();
-                Menu(main, "refreshPorts").PerformClick();
+                Assert.True(Until(() => Status(main) == UILanguages.Text(1, "device.removed"), 3000), Status(main));
                 Assert.True(Until(() => list.Text == "No device found"));
+                Assert.True(main.btn_connect.Visible);
                 // A device that does not answer the probe is not listed.
                 File.WriteAllText(Path.Combine(bench.Directory, "COM7.mute"), "");
                 bench.StartRail();
+                Menu(main, "refreshPorts").PerformClick();
                 Wait(3000);
                 Assert.Equal("No device found", list.Text);
             }
