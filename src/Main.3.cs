@@ -174,6 +174,7 @@ namespace JallaRex {
 		void mode_Changed(object sender, EventArgs e) {
 			if (!initialized || updatingUi) return;
 			counter.disable(); markedSettings = null; rangeReady = false; InvalidateEndpoints();
+			if (chk_by_distance.Checked) changeTotalSteps();
 			UpdateControls(); PreviewChanged(sender, e);
 		}
 

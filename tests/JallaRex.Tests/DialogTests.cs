@@ -30,16 +30,18 @@ namespace JallaRex.Tests
             using (Bench bench = new Bench())
             {
                 Main main = bench.Open();
-                Get<RadioButton>(main, "chk_by_distance").Checked = true;
-                main.txt_distance.Value = 3000m;
                 // Typed a key at a time, then committed as Tab does.
                 TextBox edit = main.txt_step_length.Controls.OfType<TextBox>().First();
                 edit.SelectAll();
                 foreach (char key in "0.3") edit.SelectedText = key.ToString();
                 main.Activate();
                 main.txt_step_length.Focus();
-                main.txt_distance.Focus();
+                main.txt_waiting_time.Focus();
                 Assert.True(Until(() => main.txt_step_length.Value == 0.3m), main.txt_step_length.Text);
+                // The default 1 mm in steps of 0.3 mm, the last one shorter.
+                Get<RadioButton>(main, "chk_by_distance").Checked = true;
+                Assert.Equal("4", main.txt_steps.Text);
+                main.txt_distance.Value = 3000m;
                 Assert.Equal("10", main.txt_steps.Text);
                 Assert.Equal("3.0000", main.txt_total_distance.Text);
                 Assert.Equal("10", main.lbl_12_02.Text);
