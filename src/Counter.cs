@@ -62,7 +62,7 @@ namespace JallaRex
         /// <summary>
         /// Count changes only while timing is enabled.
         /// </summary>
-        public void increment() { if (Enabled) count++; }
-        public void sub() { if (Enabled) count--; }
+        public void increment() { lock(gate) { if (enabled) count++; } }
+        public void sub() { lock(gate) { if (enabled) count--; } }
     }
 }
