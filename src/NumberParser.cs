@@ -2,7 +2,7 @@ using System;
 
 namespace JallaRex
 {
-    public static class _codec
+    public static class NumberParser
     {
         /// <summary>
         /// Unparsable text leaves r at zero and returns false without any message.
