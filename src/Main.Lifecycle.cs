@@ -17,9 +17,9 @@ namespace JallaRex
                     int count = available();
                     if (count <= 0) break;
                     var bytes = new byte[Math.Min(count, 4096)];
-                    int read_count = read(bytes);
-                    if (read_count <= 0) break;
-                    AcceptTriggerBytes(bytes, read_count, token);
+                    int readCount = read(bytes);
+                    if (readCount <= 0) break;
+                    AcceptTriggerBytes(bytes, readCount, token);
                 }
             }
             catch (TimeoutException)
@@ -74,14 +74,14 @@ namespace JallaRex
                 // A queued shot whose session or operation has changed returns -1, and the failure
                 // callback then ignores it because it rechecks the same token and generation.
                 if (token != sessionId || generation != operationId) return -1;
-                Func<bool> canceled = delegate
+                Func<bool> current = delegate
                 {
                     return token == sessionId && generation == operationId
                         && !closing && !disconnecting;
                 };
                 // The delegate returns true while this shot is still current, so waiting for input
                 // ends once the session or operation changes or the form closes or disconnects.
-                using (var lease = ResourceLease.WaitForInput(canceled))
+                using (var lease = ResourceLease.WaitForInput(current))
                 {
                     if (lease == null)
                     {
@@ -90,12 +90,12 @@ namespace JallaRex
                     }
                     // Rechecked after acquiring the lease, because the wait may outlast the
                     // operation.
-                    if (!canceled()) return -1;
+                    if (!current()) return -1;
                     bool sent = target == "VirtualMouse"
-                        ? VirtualMouse.TryClick(mouse, canceled, out error)
+                        ? VirtualMouse.TryClick(mouse, current, out error)
                         : (target == "CustomKeyboard"
-                            ? camera.TryTrigger(action, canceled, out error)
-                            : camera.TryTrigger(target, canceled, out error));
+                            ? camera.TryTrigger(action, current, out error)
+                            : camera.TryTrigger(target, current, out error));
                     if (!sent)
                         store.Log("camera: " + error);
                     return sent ? 0 : -1;

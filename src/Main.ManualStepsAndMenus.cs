@@ -22,17 +22,17 @@ namespace JallaRex
 				int amount=steps[index];
 				RadioButton choice=new RadioButton{Name="manualMultiplier"+amount,AutoSize=false,
 				                                   Tag=amount,TabIndex=index,Checked=amount==1};
-				choice.CheckedChanged+=(param0,param1)=>{
+				choice.CheckedChanged+=(sender,e)=>{
 					if(!updatingManualMultiplier && choice.Checked) SetManualStepMultiplier(amount);
 				};
 				manualMultiplierChoices[index]=choice;
 				manualMultiplierPanel.Controls.Add(choice);
 			}
 			experimentViewport.Controls.Add(manualMultiplierPanel);
-			btn_one_back.MouseEnter+=(param0,param1)=>RefreshManualStepTips();
-			btn_one_go.MouseEnter+=(param0,param1)=>RefreshManualStepTips();
-			txt_step_length.TextChanged+=(param0,param1)=>RefreshManualStepTips();
-			lst_step_unit.SelectedIndexChanged+=(param0,param1)=>RefreshManualStepTips();
+			btn_one_back.MouseEnter+=(sender,e)=>RefreshManualStepTips();
+			btn_one_go.MouseEnter+=(sender,e)=>RefreshManualStepTips();
+			txt_step_length.TextChanged+=(sender,e)=>RefreshManualStepTips();
+			lst_step_unit.SelectedIndexChanged+=(sender,e)=>RefreshManualStepTips();
 		}
 
 		bool SetManualStepMultiplier(int multiplier)
@@ -185,16 +185,16 @@ namespace JallaRex
 		// must never become part of exported or loaded run parameters.
 		void InitializeMotionShortcuts()
 		{
-			motionShortcutsOn.Click+=(param0,param1)=>SetMotionShortcuts(true);
-			motionShortcutsOff.Click+=(param0,param1)=>SetMotionShortcuts(false);
+			motionShortcutsOn.Click+=(sender,e)=>SetMotionShortcuts(true);
+			motionShortcutsOff.Click+=(sender,e)=>SetMotionShortcuts(false);
 			motionShortcutsMenu.DropDownItems.AddRange(new ToolStripItem[]{motionShortcutsOn,motionShortcutsOff,new ToolStripSeparator()});
 			motionShortcutsMenu.DropDownItems.AddRange(motionKeyLabels);
-			motionShortcutsMenu.DropDownOpening+=(param0,param1)=>RefreshMotionShortcuts();
+			motionShortcutsMenu.DropDownOpening+=(sender,e)=>RefreshMotionShortcuts();
 			settingsMenu.DropDownItems.Add(motionShortcutsMenu);
-			topMenu.MenuActivate+=(param0,param1)=>{motionMenuActive=true;if(keyboardJogArrow!=Keys.None)StopJog();};
-			topMenu.MenuDeactivate+=(param0,param1)=>motionMenuActive=false;
-			Shown+=(param0,param1)=>Application.AddMessageFilter(this);
-			Disposed+=(param0,param1)=>Application.RemoveMessageFilter(this);
+			topMenu.MenuActivate+=(sender,e)=>{motionMenuActive=true;if(keyboardJogArrow!=Keys.None)StopJog();};
+			topMenu.MenuDeactivate+=(sender,e)=>motionMenuActive=false;
+			Shown+=(sender,e)=>Application.AddMessageFilter(this);
+			Disposed+=(sender,e)=>Application.RemoveMessageFilter(this);
 		}
 
 		void RefreshMotionShortcuts()
@@ -304,8 +304,8 @@ namespace JallaRex
 			setupStore=new SavedSetupStore(store.DirectoryPath);
 			saveSetupMenu=new ToolStripMenuItem{Name="saveSettingsMenu"};
 			loadSetupMenu=new ToolStripMenuItem{Name="loadSettingsMenu"};
-			saveSetupMenu.Click+=(param0,param1)=>ShowSaveSetup();
-			loadSetupMenu.DropDownOpening+=(param0,param1)=>RefreshSetupMenu();
+			saveSetupMenu.Click+=(sender,e)=>ShowSaveSetup();
+			loadSetupMenu.DropDownOpening+=(sender,e)=>RefreshSetupMenu();
 			settingsMenu.DropDownItems.Add(saveSetupMenu);
 			settingsMenu.DropDownItems.Add(loadSetupMenu);
 			// The original setup-list fields remain only for layout/localization compatibility.
@@ -395,7 +395,7 @@ namespace JallaRex
 					string name=item.Name;
 					ToolStripMenuItem menu=new ToolStripMenuItem(name.Replace("&","&&")){Checked=string.Equals(name,currentSetupName,StringComparison.OrdinalIgnoreCase),
 					                          ToolTipText=name};
-					menu.Click+=(param0,param1)=>LoadNamedSetup(name);
+					menu.Click+=(sender,e)=>LoadNamedSetup(name);
 					loadSetupMenu.DropDownItems.Add(menu);
 				}
 				if(loadSetupMenu.DropDownItems.Count==0)
@@ -413,8 +413,8 @@ namespace JallaRex
 			stepCalculatorMenu=new ToolStripMenuItem{Name="stepCalculatorMenu"};
 			macroCalculatorMenu=new ToolStripMenuItem{Name="macroCalculatorMenu"};
 			microCalculatorMenu=new ToolStripMenuItem{Name="microCalculatorMenu"};
-			macroCalculatorMenu.Click+=(param0,param1)=>ShowStepCalculator(CalculatorMode.Macro);
-			microCalculatorMenu.Click+=(param0,param1)=>ShowStepCalculator(CalculatorMode.Micro);
+			macroCalculatorMenu.Click+=(sender,e)=>ShowStepCalculator(CalculatorMode.Macro);
+			microCalculatorMenu.Click+=(sender,e)=>ShowStepCalculator(CalculatorMode.Micro);
 			stepCalculatorMenu.DropDownItems.AddRange(new ToolStripItem[]{macroCalculatorMenu,microCalculatorMenu});
 			toolsMenu.DropDownItems.AddRange(new ToolStripItem[]{triggerMenu,stepCalculatorMenu});
 			topMenu.Items.Add(toolsMenu);
@@ -462,7 +462,7 @@ namespace JallaRex
 			configureMouseMenu=new ToolStripMenuItem{Name="configureMouse"};
 			triggerMenu.DropDownItems.Insert(triggerMenu.DropDownItems.IndexOf(customKeyboardMenu)+1,virtualMouseMenu);
 			triggerMenu.DropDownItems.Insert(triggerMenu.DropDownItems.IndexOf(testTriggerMenu),configureMouseMenu);
-			Disposed+=(param0,param1)=>{if(mouseTarget!=null)mouseTarget.Dispose();};
+			Disposed+=(sender,e)=>{if(mouseTarget!=null)mouseTarget.Dispose();};
 		}
 
 		// Successful configuration switches the output and persists it through SavePreferences.
@@ -488,13 +488,13 @@ namespace JallaRex
 
 		void ShowInformation(string text){MessageBox.Show(this,text,"JallaRex",MessageBoxButtons.OK,MessageBoxIcon.Information);}
 
-		void JogReleased(object param0,EventArgs param1)
+		void JogReleased(object sender,EventArgs e)
 		{
 			if(jogging){StopJog();}
 		}
 
 
-		void DiscoverDevices(object param0,EventArgs param1)
+		void DiscoverDevices(object sender,EventArgs e)
 		{
 			if(!isolated)StartDeviceDiscovery(new WindowsDevicePlatform());
 		}

@@ -194,16 +194,16 @@ namespace JallaRex
 
         int LayoutCompactParameters(int gap, int margin, float scale)
         {
-            int row = Math.Max(8, (int)Math.Round(8 * scale));
+            int inputPadding = Math.Max(8, (int)Math.Round(8 * scale));
             int compactLabel = CurrentTextWidth(lbl_02_01, new[]
                 { "lbl_02_01", "lbl_03_01", "lbl_04_01", "lbl_05_01" });
             // Each sample is a widest expected value, so every parameter box gets the same width
             // and the columns line up.
             int compactInput = Math.Max(Math.Max(
-                    CompactNumericWidth(txt_waiting_time, "99.9", row),
-                    CompactNumericWidth(txt_shutters_per_step, "99", row)),
-                Math.Max(CompactNumericWidth(txt_shutter_interval, "200.0", row),
-                    CompactNumericWidth(txt_backlash, "220.1234", row)));
+                    CompactNumericWidth(txt_waiting_time, "99.9", inputPadding),
+                    CompactNumericWidth(txt_shutters_per_step, "99", inputPadding)),
+                Math.Max(CompactNumericWidth(txt_shutter_interval, "200.0", inputPadding),
+                    CompactNumericWidth(txt_backlash, "220.1234", inputPadding)));
             int compactUnit = CurrentTextWidth(lbl_02_02, new[]
                 { "lbl_02_02", "lbl_03_02", "lbl_04_02", "lbl_05_02" });
             int compactWidth = margin * 2 + compactLabel + compactInput
@@ -216,16 +216,16 @@ namespace JallaRex
             var inputs = new[] { txt_waiting_time, txt_shutters_per_step,
                                  txt_shutter_interval, txt_backlash };
             var units = new[] { lbl_02_02, lbl_03_02, lbl_04_02, lbl_05_02 };
-            for (int row2 = 0; row2 < inputs.Length; row2++)
+            for (int row = 0; row < inputs.Length; row++)
             {
-                CompactLabel(labels[row2], new Rectangle(
+                CompactLabel(labels[row], new Rectangle(
                     margin, compactY, compactLabel, rowHeight));
-                inputs[row2].Location = new Point(
+                inputs[row].Location = new Point(
                     margin + compactLabel + gap,
-                    compactY + (rowHeight - inputs[row2].Height) / 2);
-                inputs[row2].Width = compactInput;
-                CompactLabel(units[row2], new Rectangle(
-                    inputs[row2].Right + gap, compactY,
+                    compactY + (rowHeight - inputs[row].Height) / 2);
+                inputs[row].Width = compactInput;
+                CompactLabel(units[row], new Rectangle(
+                    inputs[row].Right + gap, compactY,
                     compactUnit, rowHeight));
                 compactY += rowPitch;
             }
@@ -249,7 +249,7 @@ namespace JallaRex
             int shortestLabel =
                 CurrentTextWidth(lbl_08_01, new[] { "lbl_08_01" });
             pnl_step_length.Width = CompactNumericWidth(
-                txt_step_length, "1999.99999999", row);
+                txt_step_length, "1999.99999999", inputPadding);
             txt_step_length.Width = pnl_step_length.ClientSize.Width;
             lst_step_unit.Width = CurrentTextWidth(lst_step_unit,
                 new[] { "unit.fast", "unit.slow" })
@@ -263,7 +263,7 @@ namespace JallaRex
             // Without millimetres the distance needs more integer digits, so a longer sample sizes
             // the box.
             pnl_distance.Width = CompactNumericWidth(txt_distance,
-                distanceInMillimeters ? "3999999.99999999" : "3999999999.99999", row);
+                distanceInMillimeters ? "3999999.99999999" : "3999999999.99999", inputPadding);
             txt_distance.Width = pnl_distance.ClientSize.Width;
             lst_distance_unit.Width = CurrentTextWidth(lst_distance_unit,
                 new[] { "lbl_09_02", "lbl_11_02" })
