@@ -268,7 +268,7 @@ namespace JallaRex
                 IntPtr nativeMain;
                 // Only root windows pass; TryGetValue also loads the process's recorded main
                 // handle, or Zero.
-                if (processes.TryGetValue(process, out nativeMain) && IsWindowVisible(window) && (IntPtr)GetAncestor(window, 2) == window) {
+                if (processes.TryGetValue(process, out nativeMain) && IsWindowVisible(window) && GetAncestor(window, 2) == window) {
                     System.Text.StringBuilder title = new System.Text.StringBuilder(512);
                     // Untitled windows are skipped for every preset, including those identified by
                     // automation id.
@@ -321,13 +321,13 @@ namespace JallaRex
                         if (automationId == "CaptureView") {
                             result.Add(window);
                         }
-                        else if (nativeMain != IntPtr.Zero && (IntPtr)window == nativeMain && automationId != "QuickPreview" && (GetWindowLong(window, -20) & 0x80) == 0) {
+                        else if (nativeMain != IntPtr.Zero && window == nativeMain && automationId != "QuickPreview" && (GetWindowLong(window, -20) & 0x80) == 0) {
                             // EOS Utility 3 quick-preview windows are tool
                             // windows; never accept one as a camera bar.
                             result.Add(window);
                         }
                     }
-                    else if ((IntPtr)window == nativeMain && (GetWindowLong(window, -20) & 0x80) == 0) {
+                    else if (window == nativeMain && (GetWindowLong(window, -20) & 0x80) == 0) {
                         // Other presets accept only the recorded main window, rejecting the same
                         // tool-window style test used in the EOS branch.
                         result.Add(window);
@@ -407,7 +407,7 @@ namespace JallaRex
                 int releaseIndex = inputs.Length - 1 - index;
                 inputs[releaseIndex].Type = 1;
                 inputs[releaseIndex].Data.Keyboard.Key = (ushort)keys[index];
-                inputs[releaseIndex].Data.Keyboard.Flags = (uint)(2 | flags);
+                inputs[releaseIndex].Data.Keyboard.Flags = 2 | flags;
             }
             // Focus is rechecked right before the native call, after building the array.
             if (Foreground != target) {

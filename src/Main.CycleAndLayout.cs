@@ -149,7 +149,7 @@ namespace JallaRex {
                 // a language change, shift from these instead of adding to earlier shifts.
                 if(localizedBaseTops.Count==0){
                     localizedBaseGroupHeight=grp_params.Height;
-                    localizedBaseTops[(Control)chk_e2e]=chk_e2e.Top;localizedBaseTops[(Control)chk_by_distance]=chk_by_distance.Top;
+                    localizedBaseTops[chk_e2e]=chk_e2e.Top;localizedBaseTops[chk_by_distance]=chk_by_distance.Top;
                     foreach(Control c in paramsToLower)localizedBaseTops[c]=c.Top;
                 }
                 // Spacing grows with the font. A 24 px font gives a gap of 8 and padding of 18;
@@ -211,8 +211,8 @@ namespace JallaRex {
                 int transferRows=wrapTransferOptions?chk_by_distance.Height+gap:0;
                 // Positions are reset from the saved base values each time, so toggling the wrap
                 // does not accumulate offsets.
-                chk_e2e.Top=localizedBaseTops[(Control)chk_e2e];
-                chk_by_distance.Top=localizedBaseTops[(Control)chk_by_distance]+transferRows;
+                chk_e2e.Top=localizedBaseTops[chk_e2e];
+                chk_by_distance.Top=localizedBaseTops[chk_by_distance]+transferRows;
                 if(wrapTransferOptions)chk_by_distance.Left=x;
                 foreach(Control c in paramsToLower)c.Top=localizedBaseTops[c]+transferRows;
                 grp_params.Height=localizedBaseGroupHeight+transferRows;

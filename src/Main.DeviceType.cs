@@ -165,7 +165,7 @@ namespace JallaRex
 
 		private void ApplyProfileParameters(Settings source)
 		{
-			cfg.@set(ProfileForCurrentDevice(source));
+			cfg.set(ProfileForCurrentDevice(source));
 		}
 
 		private Settings ProfileForCurrentDevice(Settings source)

@@ -340,8 +340,7 @@ namespace JallaRex
 		{
 			if(!CanChangeSetup) return false;
 			try{
-				SavedSetup setup=setupStore.Select(name,
-				                                   (Settings parameters)=>ProfileForCurrentDevice(parameters));
+				SavedSetup setup=setupStore.Select(name,ProfileForCurrentDevice);
 				ApplySavedSetup(setup);loading();LayoutLocalizedControls();RefreshSetupMenu();
 				statusText.Text=string.Format(L("setup.loaded"),name);statusText.ToolTipText=statusText.Text;
 				return true;

@@ -12,7 +12,7 @@ namespace JallaRex {
 			// IsDisposed is checked again when the delegate runs, because the form can be disposed
 			// between BeginInvoke and execution. The catch covers the handle being destroyed
 			// between the check and BeginInvoke.
-			MethodInvoker invoker = null; try { if (!IsDisposed && !Disposing && IsHandleCreated) { invoker = delegate { if (!IsDisposed) action(); }; BeginInvoke(invoker); } }
+			try { if (!IsDisposed && !Disposing && IsHandleCreated) BeginInvoke((MethodInvoker)delegate { if (!IsDisposed) action(); }); }
 			catch (InvalidOperationException) { }
 		}
 		/// <summary>
@@ -22,7 +22,7 @@ namespace JallaRex {
 		/// </summary>
 		void Send(Func<int> command, Action completed) {
 			int token = operationId; string failureCode = "C01", failureDetail = command.Method.Name + " returned failure before a write";
-			senderQueue.Enqueue(new Func<int>(delegate {
+			senderQueue.Enqueue(delegate {
 				// Cleared before each command so a code left by an earlier command is not reported
 				// for this one.
 				controllerWriteFailureCode = controllerWriteFailureDetail = null;
@@ -32,14 +32,13 @@ namespace JallaRex {
 				int result; try { result = command(); if (result < 0) { failureCode = controllerWriteFailureCode ?? (isConnected() ? "C01" : "C05"); failureDetail = controllerWriteFailureDetail ?? failureDetail; } }
 				catch (Exception exception) { failureDetail = exception.ToString(); result = -1; }
 				return result;
-			}), new Action<int>(delegate (int result) {
+			}, delegate (int result) {
 				Post(delegate {
 					if (token != operationId || closing) return;
-					if (result < 0) FailCommunication(failureCode, failureDetail); else {
-						if (completed != null) completed(); return;
-					}
+					if (result < 0) FailCommunication(failureCode, failureDetail);
+					else if (completed != null) completed();
 				});
-			}));
+			});
 		}
 
 		void SendConfiguration(Controler command, Action completed) {
@@ -104,7 +103,7 @@ namespace JallaRex {
 			manualBusy = true; SetStatus("stopping"); UpdateControls();
 			// Taken after CancelLocal, so only this stop's completion is accepted.
 			int token = operationId;
-			senderQueue.Enqueue(new Func<int>(delegate {
+			senderQueue.Enqueue(delegate {
 				int result = canSend ? ctrl.stop() : -1;
 				// The port is closed on disconnect and also when the stop could not be sent or
 				// failed.
@@ -112,7 +111,7 @@ namespace JallaRex {
 					try { CloseDevicePort(); } catch (Exception exception) { store.Log("serial-close: " + exception); result = -1; }
 				}
 				return result;
-			}), new Action<int>(delegate(int result) {
+			}, delegate(int result) {
 				Post(delegate {
 					if (token != operationId) return;
 					manualBusy = disconnecting = false;
@@ -121,7 +120,7 @@ namespace JallaRex {
 					if (disconnect || result < 0) { InvalidateEndpoints(); lastMotionDirection = 0; connectionReady = false; activeDeviceKey = null; appliedConfiguration = null; }
 					SetStatus(disconnect ? "disconnected" : result >= 0 ? "stopped" : "stop-error"); UpdateControls();
 				});
-			}));
+			});
 		}
 
 		protected override void OnFormClosing(FormClosingEventArgs e) {
@@ -436,7 +435,7 @@ namespace JallaRex {
 				double distanceMm = markedSettings.getDistance(counter.delay, counter.count);
 				if (distanceMm <= 0) throw new InvalidDataException("negative-end");
 				long returnPulses = markedSettings.KnobPitch == 0 ? markedSettings.getPulses(distanceMm)
-					: checked(checked((long)counter.count * markedSettings.GetStepPulses()) + (long)Math.Ceiling((decimal)counter.delay * (decimal)markedSettings.PulseRate * (markedSettings.mode == 1 ? 1 : 0)));
+					: checked((long)counter.count * markedSettings.GetStepPulses() + (long)Math.Ceiling((decimal)counter.delay * (decimal)markedSettings.PulseRate * (markedSettings.mode == 1 ? 1 : 0)));
 				if (returnPulses <= 0) throw new InvalidDataException("negative-end");
 				TraceController("ACTION mark-end count=" + counter.count + " jogSeconds=" + counter.delay.ToString("R", CultureInfo.InvariantCulture) + " returnPulses=" + returnPulses + " settings=" + markedSettings);
 				double rangeMm = (double)markedSettings.Millimeters(returnPulses);
