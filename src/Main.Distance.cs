@@ -161,7 +161,7 @@ namespace JallaRex
 			}
 			// Moves are capped at 0xFFFFFF pulses. 20,000,000 pulses run as 16,777,215 and then
 			// 3,222,785. The position is updated after each chunk.
-			int pulses = (int)Math.Min(remaining, 0xffffffL);
+			int pulses = (int)Math.Min(remaining, Settings.MaxPulseCount);
 			RawHostMove(backwards, pulses, settings, delegate
 			{
 				RecordPositionMove(backwards, pulses);

@@ -151,7 +151,7 @@ namespace JallaRex
 			if(generation!=operationId || generation!=manualStepGeneration || !manualBusy || closing || disconnecting ||
 			   manualStepSettings==null) return;
 			int pulses=(int)Math.Min(manualStepRemainingPulses,
-			                         16777215L);	// The microcontroller receives 24-bit chunks.
+			                         Settings.MaxPulseCount);	// The microcontroller receives 24-bit chunks.
 			int request=++manualStepRequest;
 			manualStepChunkPulses=pulses;
 			Settings settings=manualStepSettings;

@@ -185,7 +185,7 @@ namespace JallaRex
 				this.txt_backlash.Minimum = 1.0M;
 				this.txt_backlash.Maximum = 220.0M;
 				this.txt_backlash.DecimalPlaces = 4;
-				this.txt_step_length.Maximum = 2000.0M;
+				this.txt_step_length.Maximum = Settings.MaxSteps;
 				this.txt_step_length.Width = this.pnl_step_length.ClientSize.Width;
 				this.txt_step_length.Anchor = System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Left | System.Windows.Forms.AnchorStyles.Right;
 				this.txt_distance.Width = this.pnl_distance.ClientSize.Width;

@@ -508,10 +508,10 @@ namespace JallaRex
         {
             lock (railMotionLock)
             {
-                // Command 65 expects feedback 246 and every other command expects 245. Session and
+                // Command 0x41 expects feedback 0xF6 and every other command expects 0xF5. Session and
                 // operation are captured so stale feedback can be told apart, and the motion stays
                 // inactive until the write succeeds.
-                railMotionExpected = command == 65 ? 246 : 245;
+                railMotionExpected = MotionDeviceProbe.Completion(command == 0x41);
                 railMotionSession = sessionId;
                 railMotionGeneration = operationId;
                 railMotionActive = false;
