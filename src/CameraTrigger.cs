@@ -124,8 +124,6 @@ namespace JallaRex
     /// </summary>
     public sealed class WindowsCameraPlatform : ICameraPlatform
     {
-        // Win32 APIs are configured by the correct documented strings.
-        #pragma warning disable SsTestQualityRules
         [DllImport("user32.dll")][return:MarshalAs(UnmanagedType.Bool)] static extern bool EnumWindows(WindowCallback callback, IntPtr parameter);
         [DllImport("user32.dll")] static extern bool IsWindowVisible(IntPtr window);
         [DllImport("user32.dll")] static extern bool IsWindowEnabled(IntPtr window);
@@ -138,7 +136,6 @@ namespace JallaRex
         [DllImport("user32.dll")] static extern short GetAsyncKeyState(int key);
         [DllImport("user32.dll")] static extern uint MapVirtualKey(uint key, uint mapType);
         [DllImport("user32.dll", SetLastError = true)] static extern uint SendInput(uint count, Input[] input, int size);
-        #pragma warning restore SsTestQualityRules
 
         /// <summary>
         /// Current foreground top-level window.
@@ -224,7 +221,6 @@ namespace JallaRex
             Dictionary<uint, IntPtr> processes = new Dictionary<uint, IntPtr>();
             // Several target process families are versioned while retaining
             // one stable executable or visible-window prefix.
-            #pragma warning disable SsTestQualityRules
             foreach (Process process in Process.GetProcesses()) {
                 // Every enumerated Process is disposed, including the ones skipped by continue.
                 using (process) {
@@ -248,7 +244,6 @@ namespace JallaRex
                     catch (System.ComponentModel.Win32Exception) {}
                 }
             }
-            #pragma warning restore SsTestQualityRules
             return FindProcessWindows(target, processes);
         }
 
@@ -259,9 +254,6 @@ namespace JallaRex
         internal static List<IntPtr> FindProcessWindows(string target, Dictionary<uint, IntPtr> processes)
         {
             List<IntPtr> result = new List<IntPtr>();
-            // Native identifiers and process names cross the Win32/UI Automation
-            // boundary.  Their qualities overlap a product token heuristic.
-            #pragma warning disable SsTestQualityRules
             EnumWindows((window, _) => {
                 uint process;
                 GetWindowThreadProcessId(window, out process);
@@ -335,7 +327,6 @@ namespace JallaRex
                 }
                 return true;
             }, IntPtr.Zero);
-            #pragma warning restore SsTestQualityRules
             return result;
         }
 
@@ -368,8 +359,6 @@ namespace JallaRex
         // pad via the keyboard's authoritative VK-to-scan matching table.
         static uint KeyInputFlags(int key)
         {
-            // These ranges are Win32 virtual-key classes, not heterogeneous decisions.
-            #pragma warning disable SsTestQualityRules
             bool extended = key == 3 || (key >= 33 && key <= 40)
                 || (key >= 44 && key <= 46) || (key >= 91 && key <= 93)
                 || key == 111 || key == 144 || key == 163 || key == 165;
@@ -380,7 +369,6 @@ namespace JallaRex
                 // and 0x001C does not.
                 extended = (MapVirtualKey((uint)key, 4) & 0xFF00) == 0xE000;
             }
-            #pragma warning restore SsTestQualityRules
             // SendKeys ORs this bit into both the press and the release event of the same key.
             return extended ? 1u : 0u;
         }
@@ -428,7 +416,6 @@ namespace JallaRex
         }
 
         // These fields mirror the Win32 ABI consumed by P/Invoke.
-        #pragma warning disable SsTestQualityRules
         struct Input
         {
             public uint Type;
@@ -466,6 +453,5 @@ namespace JallaRex
         }
 
         delegate bool WindowCallback(IntPtr window, IntPtr parameter);
-        #pragma warning restore SsTestQualityRules
     }
 }

@@ -10,7 +10,7 @@ namespace JallaRex
 	{
 		void InitializeManualStepMultiplier()
 		{
-			if(ExperimentalLayoutKind!=2) return;	// The feature belongs to EXP3 only; B0/EXP2 stay unchanged.
+			if(ExperimentalLayoutKind!=2) return;	// Only the vertical layout (kind 2) has the multiplier; the others stay unchanged.
 			// A new panel keeps every original control and runtime disabling unchanged.
 			manualMultiplierPanel=new Panel{Name="manualMultiplierPanel",Font=txt_total_time.Font,TabIndex=1};
 			manualMultiplierLabel=new Label{Name="manualMultiplierLabel",AutoSize=false,

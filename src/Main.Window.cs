@@ -117,7 +117,7 @@ namespace JallaRex
 			this.InitializeToolsMenu();
 
 
-			// Measured and applied before topMenu and statusBar join Controls at 122–123, so only
+			// Measured and applied before topMenu and statusBar join Controls below, so only
 			// the designer controls are shifted.
 			int menuInset = this.topMenu.GetPreferredSize(Size.Empty).Height;
 			foreach (Control control in this.Controls)
