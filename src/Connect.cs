@@ -1,7 +1,3 @@
-using System.Windows.Forms;
-
-#pragma warning disable 0618
-
 namespace JallaRex {
     /// <summary>
     /// No explicit values are given, so Macro is 0 and Micro is 1.

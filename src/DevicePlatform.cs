@@ -1,7 +1,4 @@
 using System;
-using System.Windows.Automation;
-
-#pragma warning disable 0618
 
 namespace JallaRex {
     /// <summary>

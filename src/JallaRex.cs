@@ -13,7 +13,6 @@ using System.Windows.Forms;
 using System.Xml.Linq;
 using System.Threading;
 using System.Text.RegularExpressions;
-using UIA = System.Windows.Automation;
 
 namespace JallaRex
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Concurrent;
-using System.Diagnostics.Contracts;
 using System.IO;
 using System.IO.Ports;
 using System.Globalization;
